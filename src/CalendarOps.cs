@@ -24,7 +24,7 @@ public static class CalendarOps {
     parameters.Add("@timestamp", timestamp);
     parameters.Add("@ownerId", ownerId);
     return EntityDao.LoadAll<CalendarUser>(
-      access, Queries.Calendar.ListFieldQueryAll, parameters, 120);
+      access, Queries.Calendar.LoadAllCalendarByUserQuery, parameters, 120);
   }
 
   public static IList<ItemNew> LoadAllItemNew(Access access, Guid userId, DateTime lastSyncTime) {
@@ -32,14 +32,14 @@ public static class CalendarOps {
     parameters.Add("@userId", userId);
     parameters.Add("@lastSyncTime", lastSyncTime);
     return EntityDao.LoadAll<ItemNew>(
-      access, Queries.Calendar.ItemNewQueryByUserIdLastSyncTime, parameters, 120);
+      access, Queries.Calendar.ReadCalendarItemNewList, parameters, 120);
   }
 
   public static ItemNew ReadItemNew(Access access, Guid userId, Guid itemId) {
     Parameters parameters = new Parameters();
     parameters.Add("@userId", userId);
     parameters.Add("@itemId", itemId);
-    return EntityDao.Load<ItemNew>(access, Queries.Calendar.ItemNewQuery, parameters, 30);
+    return EntityDao.Load<ItemNew>(access, Queries.Calendar.ReadCalendarItemNew, parameters, 30);
   }
 
   public static IList<CalendarStatus> GetStatuses(Access access, Guid userId, DateTime startDate, DateTime endDate) {
@@ -48,13 +48,13 @@ public static class CalendarOps {
     parameters.Add("@startDate", startDate);
     parameters.Add("@endDate", endDate);
     return EntityDao.LoadAll<CalendarStatus>(
-      access, Queries.Calendar.SelectCalendarStatusQuery, parameters, 120);
+      access, Queries.Calendar.GetStatusesByUserIdByDates, parameters, 120);
   }
 
   private static IList<Guid> GetRecurrenceCalendarIds(Access access, Guid userId) {
     Parameters parameters = new Parameters();
     parameters.Add("@userId", userId);
-    return EntityDao.LoadAll<Guid>(access, Queries.Calendar.SelectRecurrenceCalendarIdQuery, parameters, 120);
+    return EntityDao.LoadAll<Guid>(access, Queries.Calendar.GetRecurrentItemsQueryByUserId, parameters, 120);
   }
 
   public static List<CalendarLong> GetRecurrentCalendars(Access access, Guid userId) {
@@ -66,7 +66,7 @@ public static class CalendarOps {
     string queryString = Queries.Calendar.UpdateIndexFieldQuery;
     Parameters parameters = new Parameters();
     parameters.Add("@id", id);
-    parameters.Add("@IndexUpdateCompleted", DBIndexUpdateMethod.Complete.ToString());
+    parameters.Add("@indexField", DBIndexUpdateMethod.Complete.ToString());
     access.ExecuteCommand(queryString, parameters, 30);
   }
 
@@ -89,14 +89,14 @@ public static class CalendarOps {
     Parameters parameters = new Parameters();
     parameters.Add("@userId", userId);
     return EntityDao.LoadAll<Guid>(
-      access, Queries.Calendar.GetSharedCalendarOwnerIDsQuery, parameters, 120);
+      access, Queries.Calendar.GetSharedCalendarOwners, parameters, 120);
   }
 
   public static IList<Guid> GetSubscribers(Access access, Guid userId) {
     Parameters parameters = new Parameters();
     parameters.Add("@userId", userId);
     return EntityDao.LoadAll<Guid>(
-      access, Queries.Calendar.GetSubscribersOfOwner, parameters, 120);
+      access, Queries.Calendar.GetCalendarSubscribers, parameters, 120);
   }
 
   public static void ShareCalendar(Access access, Guid ownerId, Guid subscriberUserId) {
@@ -111,7 +111,7 @@ public static class CalendarOps {
     Parameters parameters = new Parameters();
     parameters.Add("@ownerId", ownerId);
     parameters.Add("@subscriberUserId", subscriberUserId);
-    SharedCalendar sharedCalendar = EntityDao<SharedCalendar>.Load(access, Queries.Calendar.SharedCalendarQuery, parameters);
+    SharedCalendar sharedCalendar = EntityDao<SharedCalendar>.Load(access, Queries.Calendar.LoadByOwnerIdAndSubscriberUserId, parameters);
     // If no share row matches, Load may yield null, and this Delete call is still made with it.
     EntityDao<SharedCalendar>.Delete(access, sharedCalendar);
   }
@@ -120,13 +120,13 @@ public static class CalendarOps {
     Parameters parameters = new Parameters();
     parameters.Add("@userId", userId);
     parameters.Add("@ownerId", ownerId);
-    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.ListIdQueryByOwnerIdAll, parameters, 120);
+    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.CalendarsFromUserQuery, parameters, 120);
   }
 
   public static IList<Calendar> ReadAll(Access access, string uid) {
     Parameters parameters = new Parameters();
     parameters.Add("@uid", uid);
-    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.ListIdByUidQuery, parameters, 120);
+    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.CalendarsFromUID, parameters, 120);
   }
 
   public static IList<Calendar> ReadAll(Access access, Entity entity, Entity parentEntity, EntityLevel level,
@@ -141,11 +141,11 @@ public static class CalendarOps {
     // A dashboard parent takes priority over every other branch, so an Account or Case under a
     // dashboard uses the parent query.
     if (parentEntity != null && parentEntity.EntityType == EntityType.Dashboard) {
-      parameters.Add("@parentEntityType", parentEntity.EntityType.ToString());
-      parameters.Add("@parentEntityId", parentEntity.Id);
-      queryString = Queries.Calendar.ListIdByEntityByParentEntityQuery;
-    } else if (entity.EntityType == EntityType.Account && level == EntityLevel.One) {
-      queryString = Queries.Calendar.ListIdByEntityLevelOneQuery;
+      parameters.Add("@parentType", parentEntity.EntityType.ToString());
+      parameters.Add("@parentId", parentEntity.Id);
+      queryString = Queries.Calendar.CalendarsFromEntityParentQuery;
+    } else if (entity.EntityType == EntityType.Company && level == EntityLevel.One) {
+      queryString = Queries.Calendar.CalendarsFromCompanyDeepQuery;
     } else if (entity.EntityType == EntityType.Case) {
       // The case query binds the same id a second time under @caseId; @entityId and @entityType
       // are still passed.
@@ -153,7 +153,7 @@ public static class CalendarOps {
       queryString = Queries.Calendar.ListIdByCaseQuery;
 
     } else {
-      queryString = Queries.Calendar.ListIdByEntityQuery;
+      queryString = Queries.Calendar.CalendarsFromEntityQuery;
     }
 
     return EntityDao<Calendar>.LoadAll(access, queryString, parameters, 120);
@@ -162,30 +162,30 @@ public static class CalendarOps {
   public static IList<Calendar> ReadTopLatest(Access access, Entity entity, Entity parentEntity, int latestNumber) {
     if (parentEntity != null && parentEntity.EntityType == EntityType.Dashboard) {
       Parameters parametersWithParent = new Parameters();
-      parametersWithParent.Add("@parentEntityType", parentEntity.EntityType.ToString());
-      parametersWithParent.Add("@parentEntityId", parentEntity.Id);
+      parametersWithParent.Add("@parentType", parentEntity.EntityType.ToString());
+      parametersWithParent.Add("@parentId", parentEntity.Id);
       parametersWithParent.Add("@entityType", entity.EntityType.ToString());
       parametersWithParent.Add("@entityId", entity.Id);
-      return EntityDao<Calendar>.LoadAll(access, latestNumber, Queries.Calendar.ListIdByEntityByParentEntityTopQuery,
+      return EntityDao<Calendar>.LoadAll(access, latestNumber, Queries.Calendar.LatestCalendarsFromEntityParentQuery,
         parametersWithParent, 120);
     }
     Parameters parameters = new Parameters();
     parameters.Add("@entityType", entity.EntityType.ToString());
     parameters.Add("@entityId", entity.Id);
-    return EntityDao<Calendar>.LoadAll(access, latestNumber, Queries.Calendar.ListIdByEntityTopQuery, parameters, 120);
+    return EntityDao<Calendar>.LoadAll(access, latestNumber, Queries.Calendar.LatestCalendarsFromEntityQuery, parameters, 120);
   }
 
   private static IList<Calendar> GetRecurrenceExceptions(Access access, Guid recurrenceId) {
     Parameters parameters = new Parameters();
     parameters.Add("@recurrenceId", recurrenceId);
-    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.ListByRecurrenceQuery, parameters, 120);
+    return EntityDao<Calendar>.LoadAll(access, Queries.Calendar.ReadExceptions, parameters, 120);
   }
 
   public static IList<CalendarLong> ReadAllCalendarLong(Access access, Guid ownerId, DateTime startTime, DateTime endTime) {
-    string queryString = Queries.Calendar.ListIdWithRecurrenceQuery;
+    string queryString = Queries.Calendar.LoadAllCalendarByUserIdAndDateRangeQuery;
     Parameters parameters = new Parameters();
-    parameters.Add("@startTime", startTime);
-    parameters.Add("@endTime", endTime);
+    parameters.Add("@startDate", startTime);
+    parameters.Add("@endDate", endTime);
     parameters.Add("@ownerId", ownerId);
     IList<Calendar> calendars = EntityDao.LoadAll<Calendar>(access, queryString, parameters, 120);
 
@@ -203,27 +203,27 @@ public static class CalendarOps {
 
     // Load item relations where right type is 'calendar'
     parameters = new Parameters();
-    queryString = Queries.Calendar.ItemRelationsByTimeRangeQuery;
-    parameters.Add("@startTime", startTime);
-    parameters.Add("@endTime", endTime);
+    queryString = Queries.Calendar.LoadAllCalendarItemRelationByUserIdAndDateRangeQuery;
+    parameters.Add("@startDate", startTime);
+    parameters.Add("@endDate", endTime);
     parameters.Add("@ownerId", ownerId);
     IList<ItemRelation> itemRelations = EntityDao.LoadAll<ItemRelation>(
       access, queryString, parameters, 120);
 
     // Load all recurrences
     parameters = new Parameters();
-    queryString = Queries.Calendar.RecurrencesByTimeRangeQuery;
-    parameters.Add("@startTime", startTime);
-    parameters.Add("@endTime", endTime);
+    queryString = Queries.Calendar.LoadAllCalendarRecurrenceByUserIdAndDateRangeQuery;
+    parameters.Add("@startDate", startTime);
+    parameters.Add("@endDate", endTime);
     parameters.Add("@ownerId", ownerId);
     IList<Recurrence> recurrences = EntityDao.LoadAll<Recurrence>(
       access, queryString, parameters, 120);
 
     // Load all reminders
     parameters = new Parameters();
-    queryString = Queries.Calendar.RemindersByTimeRangeQuery;
-    parameters.Add("@startTime", startTime);
-    parameters.Add("@endTime", endTime);
+    queryString = Queries.Calendar.LoadAllCalendarReminderByUserIdAndDateRangeQuery;
+    parameters.Add("@startDate", startTime);
+    parameters.Add("@endDate", endTime);
     parameters.Add("@ownerId", ownerId);
     IList<Reminder> reminders = EntityDao.LoadAll<Reminder>(
       access, queryString, parameters, 120);
@@ -245,7 +245,7 @@ public static class CalendarOps {
    foreach (Calendar calendar in distinctCalendars) {
      // A row counts as an exception only when it has a recurrence id and its type is Change or
      // Deleted; the series master (New) and plain appointments stay out of this map.
-     if (calendar.RecurrenceId != Guid.Empty && (calendar.RecurrenceType == RecurrenceType.Change || calendar.RecurrenceType == RecurrenceType.Deleted)) {
+     if (calendar.RecurrenceId != Guid.Empty && (calendar.RecurrenceType == RecurrenceType.ChangedOccurrence || calendar.RecurrenceType == RecurrenceType.DeletedOccurrence)) {
        if (!recurrenceIdToExceptionsMapping.TryGetValue(calendar.RecurrenceId, out var recurrenceExceptions)) {
          recurrenceExceptions = new HashSet<Calendar>();
          recurrenceIdToExceptionsMapping.Add(calendar.RecurrenceId, recurrenceExceptions);
@@ -279,7 +279,7 @@ public static class CalendarOps {
     // Exceptions (Change/Deleted rows) are never returned as top-level entries; they appear only
     // inside their recurrence's RecurrenceExceptions, built in the mapping step above.
     foreach (Calendar calendar in distinctCalendars) {
-      if (calendar.RecurrenceType != RecurrenceType.Change && calendar.RecurrenceType != RecurrenceType.Deleted) {
+      if (calendar.RecurrenceType != RecurrenceType.ChangedOccurrence && calendar.RecurrenceType != RecurrenceType.DeletedOccurrence) {
         var calendarLong = new CalendarLong {
           Calendar = calendar,
           ItemRelations = GetItemRelations(calendarIdToItemRelationsMapping, calendar.Id),
@@ -323,12 +323,12 @@ public static class CalendarOps {
     }
 
     // load recurrence
-    if (calendarLong.Calendar.RecurrenceType != RecurrenceType.None) {
+    if (calendarLong.Calendar.RecurrenceType != RecurrenceType.Null) {
       // Change and Deleted rows also load the recurrence they belong to, but only series rows (not
       // Change or Deleted) gather the exception list, so an exception never lists its siblings.
       calendarLong.Recurrence = EntityDao<Recurrence>.Read(access, calendarLong.Calendar.RecurrenceId);
 
-      if (calendarLong.Calendar.RecurrenceType != RecurrenceType.Change && calendarLong.Calendar.RecurrenceType != RecurrenceType.Deleted) {
+      if (calendarLong.Calendar.RecurrenceType != RecurrenceType.ChangedOccurrence && calendarLong.Calendar.RecurrenceType != RecurrenceType.DeletedOccurrence) {
         // This issues a query per exception for reminders and relations, unlike
         // ReadAllCalendarLong which batches them.
         foreach (RecurrenceException recurrenceException in GetRecurrenceExceptions(access, calendarLong.Recurrence)) {
@@ -362,13 +362,13 @@ public static class CalendarOps {
 
         // Deleted occurrences keep no reminders or relations; only changed occurrences get them,
         // and Deleted ones leave those lists unset.
-        if (recurrenceCalendar.RecurrenceType == RecurrenceType.Change) {
+        if (recurrenceCalendar.RecurrenceType == RecurrenceType.ChangedOccurrence) {
           calendarLong.Reminders = GetReminders(remindersMap, recurrenceCalendar.Id);
           calendarLong.ItemRelations = GetItemRelations(centralMap, recurrenceCalendar.Id);
         }
 
         var recurrenceException = new RecurrenceException() {
-          Deleted = recurrenceCalendar.RecurrenceType == RecurrenceType.Deleted,
+          Deleted = recurrenceCalendar.RecurrenceType == RecurrenceType.DeletedOccurrence,
           OriginalDate = recurrenceCalendar.OriginalDate,
           CalendarLong = calendarLong
         };
@@ -388,13 +388,13 @@ public static class CalendarOps {
         Recurrence = recurrence
       };
 
-      if (exception.RecurrenceType == RecurrenceType.Change) {
+      if (exception.RecurrenceType == RecurrenceType.ChangedOccurrence) {
         calendarLong.Reminders = ReminderOps.ReadAll(access, exception.Id);
         calendarLong.ItemRelations = ItemRelationOps.LoadAll(access, ItemType.Calendar, exception.Id);
       }
 
       var recurrenceException = new RecurrenceException() {
-        Deleted = exception.RecurrenceType == RecurrenceType.Deleted,
+        Deleted = exception.RecurrenceType == RecurrenceType.DeletedOccurrence,
         OriginalDate = exception.OriginalDate,
         CalendarLong = calendarLong
       };
@@ -406,7 +406,7 @@ public static class CalendarOps {
   public static void UpdateMeetingStatus(Access access, string uid, MeetingStatus status) {
     Parameters parameters = new Parameters();
     parameters.Add("@uid", uid);
-    var calendar = EntityDao<Calendar>.Load(access, Queries.Calendar.ListIdByUidQuery, parameters);
+    var calendar = EntityDao<Calendar>.Load(access, Queries.Calendar.LoadByUID, parameters);
     if (calendar != null) {
       calendar.MeetingStatus = status;
       Update(access, calendar);
@@ -421,7 +421,7 @@ public static class CalendarOps {
 
   public static CalendarLong Insert(Access access, CalendarLong calendarLong, ItemNew itemNew) {
     // insert recurrence for new recurrence
-    if (calendarLong.Calendar.RecurrenceType == RecurrenceType.New) {
+    if (calendarLong.Calendar.RecurrenceType == RecurrenceType.Pattern) {
       // The recurrence must be inserted first so its new id can be stored on the calendar before
       // the calendar row is written.
       calendarLong.Calendar.RecurrenceId = EntityDao<Recurrence>.Insert(access, calendarLong.Recurrence);
@@ -518,7 +518,7 @@ public static class CalendarOps {
       // if the original calendar is a recurrence
       // need to check any exceptions it has, delete them
       // if exceptions are desired, they will be submitted in the callLong object
-      if (freshCalendar.RecurrenceType == RecurrenceType.New) {
+      if (freshCalendar.RecurrenceType == RecurrenceType.Pattern) {
         foreach (Calendar exception in GetRecurrenceExceptions(access, freshCalendar.RecurrenceId)) {
           EntityDao<Calendar>.Delete(access, exception);
         }
@@ -559,7 +559,7 @@ public static class CalendarOps {
     }
 
     // load recurrence
-    if (calendarLong.Calendar.RecurrenceType == RecurrenceType.New) {
+    if (calendarLong.Calendar.RecurrenceType == RecurrenceType.Pattern) {
       calendarLong.Recurrence = EntityDao<Recurrence>.Read(access, calendarLong.Calendar.RecurrenceId);
     }
 
@@ -581,7 +581,7 @@ public static class CalendarOps {
       }
 
       // handle recurrence
-      if (calendarLong.Calendar.RecurrenceType == RecurrenceType.New) {
+      if (calendarLong.Calendar.RecurrenceType == RecurrenceType.Pattern) {
         calendarLong.Calendar.RecurrenceId = RecurrenceOps.Update(access, freshCalendar, calendarLong.Recurrence);
       }
 

@@ -386,6 +386,41 @@ namespace PELDEBEX.ServerCluster.Calendar
                 WHERE   UserId=@userId AND ItemType='Calendar' AND 
                                 RecurrenceType = 'Pattern' AND ItemId=C.Id AND
                                 C.IsRemoved=0 AND I.IsRemoved=0";
+
+            /// <summary>
+            /// Returns the series' master appointment of a recurrence
+            /// </summary>
+            public const string SelectAppointmentIdByRecurrenceIdQuery =
+                @"SELECT Id FROM Calendar
+                  WHERE RecurrenceId = @recurrenceId AND RecurrenceType = 'Pattern' AND IsRemoved = 0";
+
+            /// <summary>
+            /// Returns the ids of the changed and deleted occurrences of a recurrence
+            /// </summary>
+            public const string SelectCalendarIdByRecurrenceIdQuery =
+                @"SELECT Id FROM Calendar
+                  WHERE RecurrenceId = @recurrenceId AND IsRemoved = 0
+                        AND RecurrenceType IN ('ChangedOccurrence', 'DeletedOccurrence')";
+
+            public const string SelectOriginalStartTimeQuery =
+                "SELECT OriginalDate FROM Calendar WHERE Id = @id";
+
+            public const string SelectRecurrenceIdQuery =
+                "SELECT RecurrenceId FROM Calendar WHERE Id = @id";
+
+            /// <summary>
+            /// This query returns all calendars related to a given case within date range
+            /// </summary>
+            public const string ListIdByCaseQuery =
+                @"
+                SELECT DISTINCT C.*
+                FROM Calendar C, ItemRelation IR
+                WHERE IR.LeftType='Case' AND IR.LeftId=@caseId AND
+                    IR.IsRemoved=0 AND IR.RightType = 'Calendar' AND
+                    C.Id=IR.RightId AND
+                    C.StartTime >= @startTime AND C.EndTime < @endTime AND C.IsRemoved=0
+                ORDER BY C.StartTime DESC
+            ";
         }
 
         /// <summary>
