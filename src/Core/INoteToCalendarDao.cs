@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public interface INoteToCalendarDao : ILinkDao<NoteToCalendar>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public interface IOpportunityToCalendarDao : ILinkDao<OpportunityToCalendar>
+    {
+    }
+}

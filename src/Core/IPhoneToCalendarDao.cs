@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public interface IPhoneToCalendarDao : ILinkDao<PhoneToCalendar>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public class OpportunityToCalendarDao : LinkDao<OpportunityToCalendar>, IOpportunityToCalendarDao
+    {
+    }
+}

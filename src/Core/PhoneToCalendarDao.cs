@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public class PhoneToCalendarDao : LinkDao<PhoneToCalendar>, IPhoneToCalendarDao
+    {
+    }
+}

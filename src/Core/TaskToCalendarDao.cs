@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Core
+{
+    public class TaskToCalendarDao : LinkDao<TaskToCalendar>, ITaskToCalendarDao
+    {
+    }
+}

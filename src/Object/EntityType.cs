@@ -1,0 +1,14 @@
+namespace PELDEBEX.ServerCluster.Object
+{
+    public enum EntityType
+    {
+        Opportunity,
+        Note,
+        Task,
+        Phone,
+        Dashboard,
+        Case,
+        Company,
+        Contact
+    }
+}

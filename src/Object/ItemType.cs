@@ -1,0 +1,7 @@
+namespace PELDEBEX.ServerCluster.Object
+{
+    public enum ItemType
+    {
+        Calendar
+    }
+}
