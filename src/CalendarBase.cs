@@ -2,6 +2,7 @@ using Item = PELDEBEX.ServerCluster.Calendar;
 using PELDEBEX.ServerCluster.MyHttpContext;
 using PELDEBEX.ServerCluster.CustomException;
 using PELDEBEX.ServerCluster.Database;
+using PELDEBEX.ServerCluster.Module;
 
 namespace PELDEBEX.ServerCluster.Calendar
 {
@@ -12,5 +13,15 @@ namespace PELDEBEX.ServerCluster.Calendar
 		/// save happens without it.
 		/// </summary>
 		public CalendarBase() => Calendar_ValidatePrivilege();
+
+		/// <summary>
+		/// Refuses the call unless its context grants the calendar privilege.
+		/// </summary>
+		private void Calendar_ValidatePrivilege()
+		{
+			if (!ContextHeader.GetHeader<bool>(Modules.Calendar))
+				throw new AuthorizationException(CheckRights.GetAuthorizationExceptionMessage(
+					ContextHeader.GetHeader<System.Guid>(Modules.UserId), nameof(Calendar_ValidatePrivilege), GetType().Name));
+		}
 	}
 }

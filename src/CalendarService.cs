@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 using PELDEBEX.ServerCluster.Common;
@@ -12,7 +13,7 @@ using PELDEBEX.ServerCluster.Module;
 using PELDEBEX.ServerCluster.Object;
 using PELDEBEX.ServerCluster.Relation;
 using PELDEBEX.Utils.Common;
-using PELDEBEX.Utils.Common.ExceptionHandler;
+using PELDEBEX.ServerCluster.MyHttpContext;
 
 namespace PELDEBEX.ServerCluster.Calendar
 {
@@ -450,8 +451,9 @@ namespace PELDEBEX.ServerCluster.Calendar
                     switch (calendarLong.Calendar.RecurrenceType)
                     {
                         // Recurrence Exceptions & Recurrence Items will be informed when the Recurrence Appointment item is received.
-                        case RecurrenceType.Exception:
-                        case RecurrenceType.Recurrence:
+                        case RecurrenceType.ChangedOccurrence:
+                        case RecurrenceType.DeletedOccurrence:
+                        case RecurrenceType.MasterOccurrence:
                             Client_incrementalSync(calendarLong.Calendar.RecurrenceId);
                             break;
 
@@ -515,8 +517,9 @@ namespace PELDEBEX.ServerCluster.Calendar
                 switch (calendarLong.Calendar.RecurrenceType)
                 {
                     // Recurrence Exceptions & Recurrence Items will be informed when the Recurrence Appointment item is received.
-                    case RecurrenceType.Exception:
-                    case RecurrenceType.Recurrence:
+                    case RecurrenceType.ChangedOccurrence:
+                    case RecurrenceType.DeletedOccurrence:
+                    case RecurrenceType.MasterOccurrence:
                         Client_incrementalSync(calendarLong.Calendar.RecurrenceId);
                         break;
                     default:
@@ -632,8 +635,9 @@ namespace PELDEBEX.ServerCluster.Calendar
                 switch (calendar.RecurrenceType)
                 {
                     // Recurrence Exceptions & Recurrence Items will be informed when the Recurrence Appointment item is received.
-                    case RecurrenceType.Exception:
-                    case RecurrenceType.Recurrence:
+                    case RecurrenceType.ChangedOccurrence:
+                    case RecurrenceType.DeletedOccurrence:
+                    case RecurrenceType.MasterOccurrence:
                         Client_incrementalSync(calendar.RecurrenceId);
                         break;
                     default:

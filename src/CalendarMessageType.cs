@@ -1,0 +1,9 @@
+namespace PELDEBEX.ServerCluster.Calendar
+{
+    public enum CalendarMessageType
+    {
+        Create,
+        Update,
+        Delete
+    }
+}

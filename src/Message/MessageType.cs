@@ -1,0 +1,7 @@
+namespace PELDEBEX.ServerCluster.Message.Delegate
+{
+    public enum MessageType
+    {
+        Calendar
+    }
+}
