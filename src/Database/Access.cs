@@ -16,6 +16,10 @@ namespace PELDEBEX.ServerCluster.Database
     {
         private static readonly AsyncLocal<Access> _current = new AsyncLocal<Access>();
 
+        private static readonly Lazy<Dictionary<string, string>> _connectionStrings = new Lazy<Dictionary<string, string>>(
+            () => JsonSerializer.Deserialize<Dictionary<string, string>>(
+                File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "connections.json"))));
+
         private readonly NpgsqlConnection _connection;
         private readonly Access _previous;
         private NpgsqlTransaction _transaction;
@@ -40,9 +44,7 @@ namespace PELDEBEX.ServerCluster.Database
         /// </summary>
         public static Access NewAccess(string name)
         {
-            var settings = JsonSerializer.Deserialize<Dictionary<string, string>>(
-                File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "connections.json")));
-            return new Access(settings[name]);
+            return new Access(_connectionStrings.Value[name]);
         }
 
         public void BeginTransaction()

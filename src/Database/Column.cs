@@ -11,8 +11,7 @@ namespace PELDEBEX.ServerCluster.Database
         internal static bool IsColumnType(Type type)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
-            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid)
-                || type == typeof(DateTime) || type == typeof(decimal);
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime);
         }
 
         internal static object ToDatabase(object value)
@@ -41,7 +40,7 @@ namespace PELDEBEX.ServerCluster.Database
                 return Enum.Parse(type, (string)value);
             if (type == typeof(bool))
                 return Convert.ToInt32(value) != 0;
-            if (type.IsPrimitive || type == typeof(decimal))
+            if (type.IsPrimitive)
                 return Convert.ChangeType(value, type);
             return value;
         }
