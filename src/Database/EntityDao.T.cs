@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace PELDEBEX.ServerCluster.Database
 {
@@ -13,6 +14,8 @@ namespace PELDEBEX.ServerCluster.Database
 
         private static readonly string Table = typeof(T).Name;
 
+        private static readonly PropertyInfo IdProperty = typeof(T).GetProperty("Id");
+
         public static T Read(Access access, Guid id)
         {
             return Load(access, "SELECT * FROM " + Table + " WHERE Id = @Id", new Parameters { { "@Id", id } });
@@ -23,15 +26,14 @@ namespace PELDEBEX.ServerCluster.Database
         /// </summary>
         public static Guid Insert(Access access, T entity)
         {
-            var idProperty = typeof(T).GetProperty("Id");
-            if ((Guid)idProperty.GetValue(entity) == Guid.Empty)
-                idProperty.SetValue(entity, Guid.NewGuid());
+            if ((Guid)IdProperty.GetValue(entity) == Guid.Empty)
+                IdProperty.SetValue(entity, Guid.NewGuid());
 
             var columns = EntityMapper.Columns(typeof(T));
             var sql = "INSERT INTO " + Table + " (" + string.Join(", ", columns.Select(c => c.Name)) + ") VALUES ("
                 + string.Join(", ", columns.Select(c => "@" + c.Name)) + ")";
             access.ExecuteCommand(sql, ColumnValues(entity), Timeout);
-            return (Guid)idProperty.GetValue(entity);
+            return (Guid)IdProperty.GetValue(entity);
         }
 
         public static void Update(Access access, T entity)
@@ -44,7 +46,7 @@ namespace PELDEBEX.ServerCluster.Database
 
         public static void Delete(Access access, T entity)
         {
-            Delete(access, (Guid)typeof(T).GetProperty("Id").GetValue(entity));
+            Delete(access, (Guid)IdProperty.GetValue(entity));
         }
 
         public static void Delete(Access access, Guid id)
