@@ -180,6 +180,8 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
         {
             var userId = Call();
             var series = Series(userId, Start);
+            Do(access => ItemRelationOps.Insert(access, new[] { RelationTo(EntityType.Company, calendarId: series.Master.Calendar.Id),
+                RelationTo(EntityType.Contact, calendarId: series.Changed.Calendar.Id) }));
             var plain = Appointment(userId, Start.AddHours(5));
             plain.Reminders.Add(new Reminder { TimeBeforeStart = 15 });
             plain.ItemRelations.Add(RelationTo(EntityType.Phone));
@@ -192,6 +194,8 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
             var exceptions = master.Recurrence.RecurrenceExceptions.OrderBy(exception => exception.OriginalDate).ToList();
             Assert.Equal(new[] { series.Changed.Calendar.Id, series.Deleted.Calendar.Id }, exceptions.Select(e => e.CalendarLong.Calendar.Id));
             Assert.Equal(5, Assert.Single(exceptions[0].CalendarLong.Reminders).TimeBeforeStart);
+            Assert.Equal(EntityType.Company, Assert.Single(master.ItemRelations).LeftType);
+            Assert.Equal(EntityType.Contact, Assert.Single(exceptions[0].CalendarLong.ItemRelations).LeftType);
             Assert.True(exceptions[1].Deleted);
             var plainLong = calendarLongs.Single(c => c.Calendar.Id == plainId);
             Assert.Null(plainLong.Recurrence);

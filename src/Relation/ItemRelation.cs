@@ -19,5 +19,15 @@ namespace PELDEBEX.ServerCluster.Relation
         public Guid RightId { get; set; }
 
         public bool IsRemoved { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            return obj is ItemRelation other && other.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
     }
 }
