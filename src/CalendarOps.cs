@@ -32,7 +32,7 @@ public static class CalendarOps {
     parameters.Add("@userId", userId);
     parameters.Add("@lastSyncTime", lastSyncTime);
     return EntityDao.LoadAll<ItemNew>(
-      access, Queries.Calendar.ReadCalendarItemNewList, parameters, 120);
+      access, Queries.Calendar.ItemNewQueryByUserIdLastSyncTime, parameters, 120);
   }
 
   public static ItemNew ReadItemNew(Access access, Guid userId, Guid itemId) {

@@ -421,6 +421,15 @@ namespace PELDEBEX.ServerCluster.Calendar
                     C.StartTime >= @startTime AND C.EndTime < @endTime AND C.IsRemoved=0
                 ORDER BY C.StartTime DESC
             ";
+
+            /// <summary>
+            /// Returns the user's item-new rows for appointments stamped after the last sync time,
+            /// with the appointment's IsRemoved
+            /// </summary>
+            public const string ItemNewQueryByUserIdLastSyncTime =
+                @"SELECT I.ItemId, I.ItemType, I.UserId, I.Direction, I.IsKnown, I.IsRead, I.Timestamp, C.IsRemoved
+                  FROM ItemNew I LEFT JOIN Calendar C ON I.ItemId = C.Id
+                  WHERE I.ItemType = 'Calendar' AND I.Timestamp > @lastSyncTime AND I.UserId = @userId AND I.IsRemoved = 0";
         }
 
         /// <summary>

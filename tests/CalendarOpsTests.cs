@@ -43,6 +43,25 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
         }
 
         [Fact]
+        public void LoadAllItemNew_GivesTheUsersRowsStampedAfterTheLastSync_WithRemovedAppointmentsMarked()
+        {
+            var userId = Call();
+            var before = Stored(Appointment(userId, Start)).Calendar.Id;
+            var lastSync = With(access => CalendarOps.ReadItemNew(access, userId, before)).Timestamp;
+            var after = Stored(Appointment(userId, Start.AddDays(1))).Calendar.Id;
+            var removed = Stored(Appointment(userId, Start.AddDays(2))).Calendar.Id;
+            With(access => CalendarOps.DeleteSyncedItem(access, removed));
+            Stored(Appointment(Guid.NewGuid(), Start));
+
+            var itemNews = With(access => CalendarOps.LoadAllItemNew(access, userId, lastSync));
+
+            Assert.Equal(new[] { after, removed }.OrderBy(id => id), itemNews.Select(i => i.ItemId).OrderBy(id => id));
+            Assert.All(itemNews, i => Assert.Equal((userId, ItemType.Calendar), (i.UserId, i.ItemType)));
+            Assert.False(itemNews.Single(i => i.ItemId == after).IsRemoved);
+            Assert.True(itemNews.Single(i => i.ItemId == removed).IsRemoved);
+        }
+
+        [Fact]
         public void GetStatuses_GivesTheUsersBusyTimesInARange()
         {
             var userId = Call();
