@@ -138,7 +138,7 @@ public static class CalendarOps {
     parameters.Add("@endTime", endTime);
     parameters.Add("@userId", userId);
     string queryString;
-    // A dashboard parent takes priority over every other branch, so an Account or Case under a
+    // A dashboard parent takes priority over every other branch, so a Company or Case under a
     // dashboard uses the parent query.
     if (parentEntity != null && parentEntity.EntityType == EntityType.Dashboard) {
       parameters.Add("@parentType", parentEntity.EntityType.ToString());
@@ -243,8 +243,8 @@ public static class CalendarOps {
    // Group exceptions by recurrence id in one loop, rather than calling GetRecurrenceExceptions() for each recurrence
    var recurrenceIdToExceptionsMapping = new Dictionary<Guid, ISet<Calendar>>();
    foreach (Calendar calendar in distinctCalendars) {
-     // A row counts as an exception only when it has a recurrence id and its type is Change or
-     // Deleted; the series master (New) and plain appointments stay out of this map.
+     // A row counts as an exception only when it has a recurrence id and its type is ChangedOccurrence or
+     // DeletedOccurrence; the series master (Pattern) and plain appointments stay out of this map.
      if (calendar.RecurrenceId != Guid.Empty && (calendar.RecurrenceType == RecurrenceType.ChangedOccurrence || calendar.RecurrenceType == RecurrenceType.DeletedOccurrence)) {
        if (!recurrenceIdToExceptionsMapping.TryGetValue(calendar.RecurrenceId, out var recurrenceExceptions)) {
          recurrenceExceptions = new HashSet<Calendar>();
@@ -276,7 +276,7 @@ public static class CalendarOps {
    }
 
     var calendarLongs = new List<CalendarLong>();
-    // Exceptions (Change/Deleted rows) are never returned as top-level entries; they appear only
+    // Exceptions (ChangedOccurrence/DeletedOccurrence rows) are never returned as top-level entries; they appear only
     // inside their recurrence's RecurrenceExceptions, built in the mapping step above.
     foreach (Calendar calendar in distinctCalendars) {
       if (calendar.RecurrenceType != RecurrenceType.ChangedOccurrence && calendar.RecurrenceType != RecurrenceType.DeletedOccurrence) {
@@ -324,8 +324,8 @@ public static class CalendarOps {
 
     // load recurrence
     if (calendarLong.Calendar.RecurrenceType != RecurrenceType.Null) {
-      // Change and Deleted rows also load the recurrence they belong to, but only series rows (not
-      // Change or Deleted) gather the exception list, so an exception never lists its siblings.
+      // ChangedOccurrence and DeletedOccurrence rows also load the recurrence they belong to, but only series rows (not
+      // ChangedOccurrence or DeletedOccurrence) gather the exception list, so an exception never lists its siblings.
       calendarLong.Recurrence = EntityDao<Recurrence>.Read(access, calendarLong.Calendar.RecurrenceId);
 
       if (calendarLong.Calendar.RecurrenceType != RecurrenceType.ChangedOccurrence && calendarLong.Calendar.RecurrenceType != RecurrenceType.DeletedOccurrence) {

@@ -13,6 +13,7 @@ using PELDEBEX.ServerCluster.Module;
 using PELDEBEX.ServerCluster.Object;
 using PELDEBEX.ServerCluster.Relation;
 using PELDEBEX.Utils.Common;
+using PELDEBEX.Utils.Common.ExceptionHandler;
 using PELDEBEX.ServerCluster.MyHttpContext;
 
 namespace PELDEBEX.ServerCluster.Calendar

@@ -6,6 +6,7 @@ using PELDEBEX.ServerCluster.CustomException;
 using PELDEBEX.ServerCluster.Database;
 using PELDEBEX.ServerCluster.Object;
 using PELDEBEX.ServerCluster.Relation;
+using PELDEBEX.Utils.Common.ExceptionHandler;
 using Xunit;
 using static PELDEBEX.ServerCluster.Calendar.Tests.Server;
 

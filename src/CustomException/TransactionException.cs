@@ -1,6 +1,6 @@
 using System;
 
-namespace PELDEBEX.ServerCluster.CustomException
+namespace PELDEBEX.Utils.Common.ExceptionHandler
 {
     /// <summary>
     /// A change that was rolled back; the inner exception tells why.
