@@ -112,7 +112,21 @@ namespace PELDEBEX.ServerCluster.Calendar
                     // notifications below are raised only after the commit, so listeners never see
                     // links that could still be rolled back.
                     access.CommitTransaction();
+                }
+                catch (Exception e)
+                {
+                    access.RollbackTransaction();
+                    string transactionExceptionMessage = CheckRights.GetTransactionExceptionMessage(userId, "Save", GetType().Name);
+                    _logger.LogError(e, "Save error: {Message}", transactionExceptionMessage);
+                    // Non-sync callers get the failure wrapped in a TransactionException that
+                    // carries a user-facing message. The sync variants rethrow the original
+                    // exception instead.
+                    throw new TransactionException(transactionExceptionMessage, e);
+                }
 
+                // The appointment is committed, so a failed notification is only logged.
+                try
+                {
                     var calendarIds = new List<Guid>();
 
                     calendarIds.Add(calendarLong.Calendar.Id);
@@ -136,13 +150,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    access.RollbackTransaction();
-                    string transactionExceptionMessage = CheckRights.GetTransactionExceptionMessage(userId, "Save", GetType().Name);
-                    _logger.LogError(e, "Save error: {Message}", transactionExceptionMessage);
-                    // Non-sync callers get the failure wrapped in a TransactionException that
-                    // carries a user-facing message. The sync variants rethrow the original
-                    // exception instead.
-                    throw new TransactionException(transactionExceptionMessage, e);
+                    _logger.LogError(e, "Relation message error", System.Array.Empty<object>());
                 }
 
                 #region message to the client
@@ -409,8 +417,19 @@ namespace PELDEBEX.ServerCluster.Calendar
                     }
 
                     access.CommitTransaction();
+                }
+                catch (Exception e)
+                {
+                    // The original exception is rethrown unchanged, so sync callers see the
+                    // underlying database or DAO error.
+                    access.RollbackTransaction();
+                    _logger.LogError(e, "Sync save error", System.Array.Empty<object>());
+                    throw;
+                }
 
-
+                // The appointment is committed, so a failed notification is only logged.
+                try
+                {
                     var calendarIds = new List<Guid>();
 
                     calendarIds.Add(calendarLong.Calendar.Id);
@@ -434,11 +453,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    // The original exception is rethrown unchanged, so sync callers see the
-                    // underlying database or DAO error.
-                    access.RollbackTransaction();
-                    _logger.LogError(e, "Sync save error", System.Array.Empty<object>());
-                    throw;
+                    _logger.LogError(e, "Relation message error", System.Array.Empty<object>());
                 }
 
                 #region message to the client

@@ -77,6 +77,24 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
         }
 
         [Fact]
+        public void Save_WhoseRelationNotificationFails_StillGivesBackTheStoredAppointmentAndItsMessage()
+        {
+            var userId = Call();
+            var service = Service(new FailingRelations());
+            var calendarLong = Appointment(userId, Start);
+            calendarLong.NoteId = Guid.NewGuid();
+            var synced = Appointment(userId, Start);
+            synced.NoteId = Guid.NewGuid();
+
+            var id = service.Save(calendarLong, ItemNewFor(userId)).Calendar.Id;
+            var syncedId = ((ICalendarSyncService)service).Save(synced, ItemNewFor(userId)).Calendar.Id;
+
+            Assert.NotNull(Service().Get(id));
+            Assert.NotNull(Service().Get(syncedId));
+            Assert.Equal(new[] { "Create", "Create" }, TakeMessages().Select(message => message.Type));
+        }
+
+        [Fact]
         public void Get_ReadsTheSeriesWithItsExceptions_AndAnUnknownIdGivesNull()
         {
             var userId = Call();
@@ -178,6 +196,11 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
 
             Assert.Equal(message, Assert.Throws<AuthorizationException>(() => Service().Get(id)).Message);
             Assert.Equal(message, Assert.Throws<AuthorizationException>(() => Appointment(userId, Start)).Message);
+        }
+
+        private class FailingRelations : IRelationMessageService
+        {
+            public void OnSaved(Entity entity, ItemType itemType, IList<Guid> ids) => throw new InvalidOperationException("The listener is down.");
         }
 
         private class FailingPhoneLinks : IPhoneToCalendarDao
