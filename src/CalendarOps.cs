@@ -597,7 +597,7 @@ public static class CalendarOps {
         foreach (var itemRelation in calendarLong.ItemRelations) {
           if (itemRelation.IsRemoved) {
             ItemRelationOps.Delete(access, itemRelation.LeftType, itemRelation.LeftId, itemRelation.RightType, itemRelation.RightId);
-          } else {
+          } else if (itemRelation.Id == Guid.Empty) {
             ItemRelationOps.Insert(access, itemRelation);
           }
         }
@@ -617,7 +617,7 @@ public static class CalendarOps {
       var calendar = EntityDao<Calendar>.Read(access, calendarId);
 
       if (calendar == null) {
-        // This early return leaves the transaction begun but neither committed nor rolled back.
+        access.RollbackTransaction();
         return null;
       }
 

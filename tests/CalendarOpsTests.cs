@@ -236,7 +236,12 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
             var itemNew = With(access => CalendarOps.ReadItemNew(access, userId, id));
             Assert.True(itemNew.IsRemoved);
             Assert.True(itemNew.Timestamp > saved);
-            Assert.Null(With(access => CalendarOps.DeleteSyncedItem(access, Guid.NewGuid())));
+            Do(access =>
+            {
+                Assert.Null(CalendarOps.DeleteSyncedItem(access, Guid.NewGuid()));
+                CalendarOps.SetPrivacyStatus(access, userId, id, true);
+            });
+            Assert.True(With(access => Calendar.Read(access, id)).IsPrivate);
         }
     }
 }

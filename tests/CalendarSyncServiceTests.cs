@@ -64,7 +64,9 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
         public void Update_TakesTheSyncedRecurrenceAndNewRelations_ThenSendsAnUpdate()
         {
             var userId = Call();
-            var master = Stored(Appointment(userId, Start, RecurrenceType.Pattern));
+            var calendarLong = Appointment(userId, Start, RecurrenceType.Pattern);
+            calendarLong.ItemRelations.Add(RelationTo(EntityType.Company));
+            var master = Stored(calendarLong);
             var read = Sync().Get(master.Calendar.Id);
             read.Recurrence.Range = RecurrenceRange.NoEndDate;
             read.ItemRelations.Add(RelationTo(EntityType.Opportunity, calendarId: master.Calendar.Id));
@@ -73,7 +75,7 @@ namespace PELDEBEX.ServerCluster.Calendar.Tests
 
             var updated = Sync().Get(master.Calendar.Id);
             Assert.Equal(RecurrenceRange.NoEndDate, updated.Recurrence.Range);
-            Assert.Equal(EntityType.Opportunity, Assert.Single(updated.ItemRelations).LeftType);
+            Assert.Equal(new[] { EntityType.Opportunity, EntityType.Company }, updated.ItemRelations.Select(ir => ir.LeftType).OrderBy(type => type));
             Assert.Equal(("Update", master.Calendar.Id, Sorted(userId)), Assert.Single(TakeMessages()));
         }
 
