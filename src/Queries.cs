@@ -51,7 +51,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 @"
                     SELECT i.ItemId,i.ItemType,i.UserId, i.Direction, i.IsKnown,i.IsRead,i.Timestamp, c.IsRemoved
                     FROM ItemNew i LEFT JOIN Calendar c on i.ItemId=c.Id
-                    WHERE i.ItemType='Calendar' AND Timestamp > @lastSyncTime AND UserId=@userId AND i.IsRemoved=0
+                    WHERE i.ItemType='Calendar' AND i.Timestamp > @lastSyncTime AND UserId=@userId AND i.IsRemoved=0
                 ";
 
 
@@ -283,7 +283,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     SELECT Id FROM Calendar
                     WHERE StartTime>=@startDate AND
                           StartTime<@endDate AND
-                          IsRemoved=0 AND OwnerId=@ownerId
+                          IsRemoved=0 AND OwnerId=@ownerId AND RecurrenceId='00000000-0000-0000-0000-000000000000'
                     UNION ALL
                     SELECT C.Id FROM Calendar C Inner Join 
                     (
@@ -423,13 +423,9 @@ namespace PELDEBEX.ServerCluster.Calendar
             ";
 
             /// <summary>
-            /// Returns the user's item-new rows for appointments stamped after the last sync time,
-            /// with the appointment's IsRemoved
+            /// The user's item-new rows for appointments stamped after the last sync time
             /// </summary>
-            public const string ItemNewQueryByUserIdLastSyncTime =
-                @"SELECT I.ItemId, I.ItemType, I.UserId, I.Direction, I.IsKnown, I.IsRead, I.Timestamp, C.IsRemoved
-                  FROM ItemNew I LEFT JOIN Calendar C ON I.ItemId = C.Id
-                  WHERE I.ItemType = 'Calendar' AND I.Timestamp > @lastSyncTime AND I.UserId = @userId AND I.IsRemoved = 0";
+            public const string ItemNewQueryByUserIdLastSyncTime = ReadCalendarItemNewList;
         }
 
         /// <summary>
