@@ -16,9 +16,7 @@ namespace PELDEBEX.ServerCluster.Calendar
         {
             var queryParams = new Parameters();
             queryParams.Add(Constants.ColumnUserId, userId);
-            // This runs the same query text as GoogleCalendarSyncExclusionOps.LoadAll, so both
-            // read the same rows into different types.
-            var results = EntityDao.LoadAll<GoogleSyncExclusion>(access, Queries.GoogleCalendarSyncExclusion.LoadAllQuery, queryParams, 120);
+            var results = EntityDao.LoadAll<GoogleSyncExclusion>(access, Queries.GoogleCalendarSyncGoogleExclusion.LoadAllQuery, queryParams, 120);
             return results;
         }
 
@@ -33,9 +31,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 var queryParams = new Parameters();
                 queryParams.Add(Constants.ColumnUserId, userId);
                 queryParams.Add(Constants.ColumnEntityId, exc.EntityId);
-                // The lookup uses the GoogleCalendarSyncExclusion query, so changing that query
-                // changes this method too.
-                var result = EntityDao.Load<GoogleCalendarSyncGoogleExclusion>(access, Queries.GoogleCalendarSyncExclusion.LoadQuery, queryParams, 30);
+                var result = EntityDao.Load<GoogleCalendarSyncGoogleExclusion>(access, Queries.GoogleCalendarSyncGoogleExclusion.LoadQuery, queryParams, 30);
 
                 if (result != null)
                 {
