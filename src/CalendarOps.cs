@@ -624,10 +624,10 @@ public static class CalendarOps {
       calendar.IsRemoved = true;
       Update(access, calendar);
 
-      // Update IsRemoved flag for ItemNews
+      // Write the ItemNews back so each gets a new Timestamp. Their own IsRemoved stays 0: the
+      // item-new reads keep only live rows and take IsRemoved from the calendar, so the next sync
+      // sees the soft delete.
       foreach (ItemNew itemNew in ItemNewOps.LoadAll(access, calendar.Id, ItemType.Calendar)) {
-        // Each ItemNew is saved back unchanged here, so whatever IsRemoved value it holds comes
-        // from the load or from the Update call itself.
         ItemNewOps.Update(access, itemNew);
       }
       access.CommitTransaction();
