@@ -150,7 +150,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    _logger.LogError(e, "Relation message error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Relation message error");
                 }
 
                 #region message to the client
@@ -192,7 +192,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    _logger.LogError(e, "Created Message error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Created Message error");
                 }
 
                 #endregion message to the client
@@ -248,7 +248,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             }
             catch (Exception e)
             {
-                _logger.LogError(e, "Updated Message error", System.Array.Empty<object>());
+                _logger.LogError(e, "Updated Message error");
             }
 
             #endregion message to the client
@@ -341,7 +341,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    _logger.LogError(e, "Deleted Message error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Deleted Message error");
                 }
 
                 #endregion message to the client
@@ -423,7 +423,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     // The original exception is rethrown unchanged, so sync callers see the
                     // underlying database or DAO error.
                     access.RollbackTransaction();
-                    _logger.LogError(e, "Sync save error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Sync save error");
                     throw;
                 }
 
@@ -453,7 +453,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    _logger.LogError(e, "Relation message error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Relation message error");
                 }
 
                 #region message to the client
@@ -505,7 +505,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 }
                 catch (Exception e)
                 {
-                    _logger.LogError(e, "Created Message error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Created Message error");
                 }
                 #endregion message to the client
 
@@ -571,7 +571,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             }
             catch (Exception e)
             {
-                _logger.LogError(e, "Updated Message error", System.Array.Empty<object>());
+                _logger.LogError(e, "Updated Message error");
             }
             #endregion message to the client
 
@@ -640,7 +640,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 catch (Exception e)
                 {
                     access.RollbackTransaction();
-                    _logger.LogError(e, "Sync delete error", System.Array.Empty<object>());
+                    _logger.LogError(e, "Sync delete error");
                     throw;
                 }
             }
@@ -685,7 +685,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             }
             catch (Exception e)
             {
-                _logger.LogError(e, "Deleted Message error", System.Array.Empty<object>());
+                _logger.LogError(e, "Deleted Message error");
             }
             #endregion message to the client
         }
