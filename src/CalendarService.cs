@@ -180,7 +180,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     );
                     // Every client message goes to the same queue and label. The recipients are
                     // chosen by ToUserIds, not by the queue.
-                    const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                    const string msgLabel = MessageQueue.ToClients;
                     var messageEventArgs = new MessageEventArgs(MessageType.Calendar, calendarClientRecord)
                     {
                         ToUserIds = subscriberUserIds
@@ -237,7 +237,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     calendarLong.Calendar,
                     clients
                 );
-                const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                const string msgLabel = MessageQueue.ToClients;
                 var messageEventArgs = new MessageEventArgs(MessageType.Calendar, calendarClientRecord)
                 {
                     ToUserIds = subscriberUserIds
@@ -324,7 +324,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     var subscriberUserIds = new List<Guid>();
                     subscriberUserIds.AddRange(CalendarOps.GetSubscribers(access, calendar.OwnerId));
                     subscriberUserIds.Add(calendar.OwnerId);
-                    const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                    const string msgLabel = MessageQueue.ToClients;
                     var calendarClientRecord = new CalendarClientRecord(
                         CalendarMessageType.Delete,
                         calendar.OwnerId,
@@ -492,7 +492,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                                 calendarLong.Calendar,
                                 clients
                             );
-                            const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                            const string msgLabel = MessageQueue.ToClients;
                             var messageEventArgs = new MessageEventArgs(MessageType.Calendar, calendarClientRecord)
                             {
                                 ToUserIds = subscriberUserIds
@@ -558,7 +558,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                             calendarLong.Calendar,
                             clients
                         );
-                        const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                        const string msgLabel = MessageQueue.ToClients;
                         var messageEventArgs = new MessageEventArgs(MessageType.Calendar, calendarClientRecord)
                         {
                             ToUserIds = subscriberUserIds
@@ -598,7 +598,7 @@ namespace PELDEBEX.ServerCluster.Calendar
 
                     // The ItemNew entries that refer to this calendar item are rewritten in the
                     // same transaction as the delete. Either both happen or neither does.
-                    var itemNewList = ItemNewOps.LoadAll(access, calendar.Id, PELDEBEX.ServerCluster.Object.ItemType.Calendar);
+                    var itemNewList = ItemNewOps.LoadAll(access, calendar.Id, ItemType.Calendar);
                     foreach (var itemNew in itemNewList)
                     {
                         ItemNewOps.Update(access, itemNew);
@@ -665,7 +665,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                             subscriberUserIdSet.AddRange(CalendarOps.GetSubscribers(accessA, calendar.OwnerId));
                             subscriberUserIdSet.Add(calendar.OwnerId);
                             var subscriberUserIds = subscriberUserIdSet.ToList();
-                            const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+                            const string msgLabel = MessageQueue.ToClients;
                             var calendarClientRecord = new CalendarClientRecord(
                                 CalendarMessageType.Delete,
                                 calendar.OwnerId,
@@ -754,7 +754,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                 calendarLong.Calendar,
                 clients
             );
-            const string msgLabel = PELDEBEX.Utils.Common.MessageQueue.ToClients;
+            const string msgLabel = MessageQueue.ToClients;
             var messageEventArgs = new MessageEventArgs(MessageType.Calendar, calendarClientRecord)
             {
                 ToUserIds = subscriberUserIds.ToList(),
