@@ -50,8 +50,7 @@ namespace PELDEBEX.ServerCluster.Calendar
         {
             using (var access = Database.Access.NewAccess(Constants.Database))
             {
-                CalendarLong calendarLong = CalendarOps.Read(access, id);
-                return calendarLong;
+                return CalendarOps.Read(access, id);
             }
         }
 
@@ -354,8 +353,7 @@ namespace PELDEBEX.ServerCluster.Calendar
         {
             using (var access = Database.Access.NewAccess(Constants.Database))
             {
-                CalendarLong calendarLong = CalendarOps.Get(access, id);
-                return calendarLong;
+                return CalendarOps.Get(access, id);
             }
         }
 

@@ -25,8 +25,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             parms.Add(UserIdParameter, userId);
             // Allows up to 120 for loading the whole list, against 30 for the single-record lookup
             // below.
-            IList<ObjectSyncExclusion> Exclusions = EntityDao.LoadAll<ObjectSyncExclusion>(access, LoadAllCommand, parms, 120);
-            return Exclusions;
+            return EntityDao.LoadAll<ObjectSyncExclusion>(access, LoadAllCommand, parms, 120);
         }
 
         /// <summary>

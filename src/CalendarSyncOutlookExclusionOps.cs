@@ -16,8 +16,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             var queryParams = new Parameters();
             queryParams.Add(Constants.ColumnUserId, userId);
             // Returns every Outlook exclusion row for the user, with a 120 second timeout.
-            var results = EntityDao.LoadAll<OutlookSyncExclusion>(access, Queries.CalendarSyncOutlookExclusion.LoadAllQuery, queryParams, 120);
-            return results;
+            return EntityDao.LoadAll<OutlookSyncExclusion>(access, Queries.CalendarSyncOutlookExclusion.LoadAllQuery, queryParams, 120);
         }
 
         /// <summary>

@@ -16,8 +16,7 @@ namespace PELDEBEX.ServerCluster.Calendar
             var queryParams = new Parameters();
             queryParams.Add(Constants.ColumnUserId, userId);
             // Returns every exclusion row for the user, waiting up to 120 seconds for the query.
-            var results = EntityDao.LoadAll<ObjectSyncExclusion>(access, Queries.GoogleCalendarSyncExclusion.LoadAllQuery, queryParams, 120);
-            return results;
+            return EntityDao.LoadAll<ObjectSyncExclusion>(access, Queries.GoogleCalendarSyncExclusion.LoadAllQuery, queryParams, 120);
         }
 
         /// <summary>

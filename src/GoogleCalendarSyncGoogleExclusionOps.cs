@@ -16,8 +16,7 @@ namespace PELDEBEX.ServerCluster.Calendar
         {
             var queryParams = new Parameters();
             queryParams.Add(Constants.ColumnUserId, userId);
-            var results = EntityDao.LoadAll<GoogleSyncExclusion>(access, Queries.GoogleCalendarSyncGoogleExclusion.LoadAllQuery, queryParams, 120);
-            return results;
+            return EntityDao.LoadAll<GoogleSyncExclusion>(access, Queries.GoogleCalendarSyncGoogleExclusion.LoadAllQuery, queryParams, 120);
         }
 
         /// <summary>
