@@ -349,7 +349,7 @@ public static class CalendarOps {
 
   private static IList<RecurrenceException> GetRecurrenceExceptions(
     Guid recurrenceId, IDictionary<Guid, ISet<Calendar>> calendarsMap,
-    IDictionary<Guid, ISet<ItemRelation>> centralMap, IDictionary<Guid, ISet<Reminder>> remindersMap) {
+    IDictionary<Guid, ISet<ItemRelation>> itemRelationsMap, IDictionary<Guid, ISet<Reminder>> remindersMap) {
 
     IList<RecurrenceException> recurrenceExceptions = new List<RecurrenceException>();
 
@@ -364,7 +364,7 @@ public static class CalendarOps {
         // and Deleted ones leave those lists unset.
         if (recurrenceCalendar.RecurrenceType == RecurrenceType.ChangedOccurrence) {
           calendarLong.Reminders = GetReminders(remindersMap, recurrenceCalendar.Id);
-          calendarLong.ItemRelations = GetItemRelations(centralMap, recurrenceCalendar.Id);
+          calendarLong.ItemRelations = GetItemRelations(itemRelationsMap, recurrenceCalendar.Id);
         }
 
         var recurrenceException = new RecurrenceException() {
