@@ -57,13 +57,13 @@ namespace PELDEBEX.ServerCluster.Calendar
             calendarHeaders = calendarHeaders.OrderByDescending(e => e.StartDate).ToList();
 
             queryString = Queries.GoogleCalendarExceptionHeader.LoadAllIfNotDeletedQuery;
-            var queryParams2 = new Parameters();
-            queryParams2.Add(Constants.ColumnUserId, userId);
+            var exceptionParams = new Parameters();
+            exceptionParams.Add(Constants.ColumnUserId, userId);
             // Exceptions are filtered by user only, not by email address.
-            IList<GoogleCalendarExceptionHeader> exceptions = EntityDao.LoadAll<GoogleCalendarExceptionHeader>(access, queryString, queryParams2, 120);
-            var exceptionMap = exceptions.ToLookup(e => e.RecurrenceId);
+            IList<GoogleCalendarExceptionHeader> exceptions = EntityDao.LoadAll<GoogleCalendarExceptionHeader>(access, queryString, exceptionParams, 120);
+            var exceptionsByRecurrenceId = exceptions.ToLookup(e => e.RecurrenceId);
             // ToDictionary throws if two exceptions share an Id.
-            var exceptionMap2 = exceptions.ToDictionary(e => e.Id);
+            var exceptionsById = exceptions.ToDictionary(e => e.Id);
             foreach (var ch in calendarHeaders)
             {
                 // The rows come back without a user, so UserId is set from the argument.
@@ -72,9 +72,9 @@ namespace PELDEBEX.ServerCluster.Calendar
                 // A header is enriched only when its own Id is also an exception Id. It then takes
                 // the newest ModifiedOn of all exceptions sharing that exception's RecurrenceId,
                 // e.g. LastModified 10:00 and exceptions at 09:00 and 11:00 give 11:00.
-                if (exceptionMap2.TryGetValue(ch.Id, out exception))
+                if (exceptionsById.TryGetValue(ch.Id, out exception))
                 {
-                    foreach (var ex in exceptionMap[exception.RecurrenceId])
+                    foreach (var ex in exceptionsByRecurrenceId[exception.RecurrenceId])
                     {
                         if (ch.LastModified < ex.ModifiedOn) ch.LastModified = ex.ModifiedOn;
                     }
