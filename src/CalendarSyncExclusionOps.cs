@@ -42,17 +42,17 @@ namespace PELDEBEX.ServerCluster.Calendar
                 parms.Add(EntityIdParameter, exclusion.EntityId);
                 // The lookup uses both user id and entity id, so the same entity can carry
                 // separate exclusions for different users.
-                Entity.CalendarSyncExclusion o = EntityDao.Load<Entity.CalendarSyncExclusion>(access, LoadCommand, parms, 30);
-                if (o != null)
+                Entity.CalendarSyncExclusion result = EntityDao.Load<Entity.CalendarSyncExclusion>(access, LoadCommand, parms, 30);
+                if (result != null)
                 {
-                    o.ExcludeAdd = exclusion.ExcludeAdd;
-                    o.ExcludeDelete = exclusion.ExcludeDelete;
-                    o.ExcludeUpdate = exclusion.ExcludeUpdate;
-                    EntityDao<Entity.CalendarSyncExclusion>.Update(access, o);
+                    result.ExcludeAdd = exclusion.ExcludeAdd;
+                    result.ExcludeDelete = exclusion.ExcludeDelete;
+                    result.ExcludeUpdate = exclusion.ExcludeUpdate;
+                    EntityDao<Entity.CalendarSyncExclusion>.Update(access, result);
                 }
                 else
                 {
-                    o = new Entity.CalendarSyncExclusion()
+                    result = new Entity.CalendarSyncExclusion()
                     {
                         UserId = userId,
                         EntityId = exclusion.EntityId,
@@ -62,7 +62,7 @@ namespace PELDEBEX.ServerCluster.Calendar
                     };
                     // Duplicate entity ids in one call do not insert twice, since the second
                     // lookup finds the first insert and updates it.
-                    EntityDao<Entity.CalendarSyncExclusion>.Insert(access, o);
+                    EntityDao<Entity.CalendarSyncExclusion>.Insert(access, result);
                 }
             }
         }
